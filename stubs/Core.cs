@@ -171,11 +171,7 @@ namespace UnityEngine
         public Vector3 position { get; set; }
         public int childCount => children.Count;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public Transform GetChild(int index)
         {
