@@ -254,7 +254,7 @@ public class GameFlowManager : MonoBehaviour
         ResetPlayerToStart();
         PlayWrongSound();
 
-        ShowMessage("O ladrão fugiu!", MessageType.GameOver);
+        ShowMessage(reason, MessageType.GameOver);
         hudPanel.SetActive(false);
 
         // Reset here as well as in ShowMainMenu, because the GameOver OK button goes through

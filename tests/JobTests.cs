@@ -157,7 +157,7 @@ public class JobTests : SceneTest
         Assert.Contains("Camera:", Screen);
 
         Do("guess", "room " + (thief == 0 ? 3 : 2));
-        Assert.StartsWith("Message: O ladrão fugiu!", Screen);
+        Assert.StartsWith("Message: Ladrão fugiu!", Screen);
         Assert.Contains("Resultado: ERRO", output.ToString());
     }
 
