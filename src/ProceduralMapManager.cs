@@ -559,7 +559,7 @@ public class ProceduralMapManager : MonoBehaviour
 
             string roomLabel = room.isControlRoom ? ControlRoomName : room.baseRoomName;
             // The control room gets no guess action; each lambda captures its own loop-local room.
-            Action onGuessAction = room.isControlRoom ? (Action)null : () => SubmitGuess(room.roomId);
+            Action onGuessAction = room.isControlRoom ? null : () => SubmitGuess(room.roomId);
 
             roomView.Configure(roomLabel, room.isControlRoom, onGuessAction);
         }
